@@ -1,0 +1,7 @@
+namespace TOSCAContinuousIntegration.TOSCACIExecution
+{
+    internal interface ICILicenseHandler
+    {
+        void ReleaseLicense();
+    }
+}
