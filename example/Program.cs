@@ -1,5 +1,6 @@
 // Does the calling host's part: starts the library's executions and prints what they return.
 using System;
+using System.IO;
 using System.Xml;
 using TOSCAContinuousIntegration.TOSCACIExecution;
 
@@ -14,11 +15,19 @@ namespace Example
             {
                 switch (command)
                 {
+                    case "run" when args.Length > 2:
+                        Print(new CIExecutionManager().ExecuteTest(args[1], File.ReadAllText(args[2])));
+                        return 0;
                     case "run":
                         Print(new CIExecutionManager().ExecuteTest(args.Length > 1 ? args[1] : "junit"));
                         return 0;
+                    case "local" when args.Length > 1:
+                        var localExecutor = new LocalEntryExecutor(args[1]);
+                        localExecutor.ExecuteTest("junit", null);
+                        Console.WriteLine("Result written to " + localExecutor.ResultSaveLocation);
+                        return 0;
                     default:
-                        Console.Error.WriteLine("Usage: run [resultType]");
+                        Console.Error.WriteLine("Usage: run [resultType [configFile]] | local <resultFile>");
                         return 2;
                 }
             }

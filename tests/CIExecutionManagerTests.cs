@@ -47,5 +47,36 @@ namespace CIExecution.Tests
             Assert.StartsWith(expectedMessage, exception.Message);
             Assert.False(TCAPI.Instance?.IsWorkspaceOpen ?? false);
         }
-    }
+    
+        [Fact]
+        public void OtherResultTypesGiveTheDetailedResult()
+        {
+            TestWorkspace.Write(TestWorkspace.CheckoutList + TestWorkspace.SearchList + TestWorkspace.BuildRoot);
+
+            XmlDocument result = new CIExecutionManager().ExecuteTest(null);
+
+            Assert.Equal("Failed", result.DocumentElement.GetAttribute("Status"));
+            Assert.Equal(new[] { "3", "2", "1", "0" }, new[] { "", "Passed", "Failed", "NotExecuted" }
+                .Select(count => result.SelectSingleNode("/TestResult/TestMandate/ExecutionLog/NumberOfTestCases" + count).InnerText));
+            var entry = result.SelectSingleNode("//ExecutionEntry[Name='Pay by card']");
+            Assert.Equal("Pay by card", entry.SelectSingleNode("TestCase/Name").InnerText);
+            Assert.Equal("Failed", entry.SelectSingleNode("TestCaseLog/Result").InnerText);
+            Assert.Equal(new[] { "Enter card", "Check receipt" },
+                entry.SelectNodes("TestCaseLog/TestStepLogs/TestStepLog/Name").Cast<XmlNode>().Select(n => n.InnerText));
+            var valueLog = entry.SelectSingleNode("TestCaseLog/TestStepLogs/TestStepLog/TestStepValueLogs/TestStepValueLog");
+            Assert.Equal(new[] { "4111", "Input" }, new[] { "UsedValue", "ActionMode" }.Select(n => valueLog.SelectSingleNode(n).InnerText));
+        }
+
+        [Fact]
+        public void ConfiguredRunIsRefusedByTheLicenceAndChangesNothing()
+        {
+            TestWorkspace.Write(TestWorkspace.CheckoutList + TestWorkspace.BuildRoot);
+            string before = TestWorkspace.Saved.ToString();
+
+            Assert.Throws<CIException>(() => new CIExecutionManager().ExecuteTest("junit", "<TestConfiguration />"));
+            Assert.Throws<CIException>(() => new CIExecutionManager().ExecuteTestWithXmlConfiguration("junit", new XmlDocument()));
+
+            Assert.Equal(before, TestWorkspace.Saved.ToString());
+        }
+}
 }
