@@ -1,6 +1,8 @@
 // Does the calling host's part: starts the library's executions and prints what they return.
 using System;
 using System.IO;
+using System.Linq;
+using System.Threading;
 using System.Xml;
 using TOSCAContinuousIntegration.TOSCACIExecution;
 
@@ -26,8 +28,11 @@ namespace Example
                         localExecutor.ExecuteTest("junit", null);
                         Console.WriteLine("Result written to " + localExecutor.ResultSaveLocation);
                         return 0;
+                    case "background":
+                        RunInBackground(args.Length > 1 ? File.ReadAllText(args[1]) : null);
+                        return 0;
                     default:
-                        Console.Error.WriteLine("Usage: run [resultType [configFile]] | local <resultFile>");
+                        Console.Error.WriteLine("Usage: run [resultType [configFile]] | local <resultFile> | background [configFile]");
                         return 2;
                 }
             }
@@ -35,6 +40,38 @@ namespace Example
             {
                 Console.Error.WriteLine(e.Message);
                 return 1;
+            }
+        }
+
+        /// <summary>
+        /// Starts one request, polls until all its entries are finished, checks that nothing changes
+        /// afterwards, and stops it.
+        /// </summary>
+        private static void RunInBackground(string configuration)
+        {
+            var manager = new CIBackgroundExecutionManager();
+            Guid id = manager.StartExecution(configuration);
+            Console.WriteLine("Started execution " + id);
+            CIExecutionResult result = null;
+            while (result == null || !result.ExecutionEntryInfos.All(entry => entry.Finished))
+            {
+                Thread.Sleep(100);
+                CIExecutionInfo info = manager.GetExecutionInfo(result?.Hash);
+                Console.WriteLine(info.GetType().Name);
+                result = info as CIExecutionResult ?? result;
+                foreach (ExecutionEntryInfo entry in (info as CIExecutionResult)?.ExecutionEntryInfos ?? new ExecutionEntryInfo[0])
+                {
+                    Console.WriteLine($"  {entry.Name}: {(entry.Finished ? entry.Result.ToString() : "not finished")}");
+                }
+            }
+            Console.WriteLine(manager.GetExecutionInfo(result.Hash).GetType().Name);
+            manager.StopExecution(id);
+            Console.WriteLine(manager.GetExecutionInfo(null).GetType().Name);
+            Console.WriteLine(result.CurrentResult);
+            // The run saves and closes the workspace after its last entry; wait for that before exiting.
+            while (Tricentis.TCAPI.TCAPI.Instance?.IsWorkspaceOpen == true)
+            {
+                Thread.Sleep(50);
             }
         }
 
