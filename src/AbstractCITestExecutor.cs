@@ -66,8 +66,8 @@ namespace TOSCAContinuousIntegration.TOSCACIExecution {
 
          // The log check runs before any item is included or checked out, so a list held by
          // another user aborts the whole batch before anything changes.
+         executionLists.ForEach(VerifyCheckoutStateOfActualLog);
          foreach (ExecutionList executionList in executionLists) {
-            VerifyCheckoutStateOfActualLog(executionList);
             IncludeAllItems(executionList);
          }
 

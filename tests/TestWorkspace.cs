@@ -31,6 +31,9 @@ namespace CIExecution.Tests
             "<ExecutionList Name='Search' ContinuousIntegration='True' ExecutionType='Nightly' Env='Prod' UniqueId='list-search'>" +
             "<ExecutionEntry Name='Find product' TestCase='Find product' /></ExecutionList>";
 
+        public const string ExcludedList =
+            "<ExecutionList Name='Excluded' ContinuousIntegration='True' IncludeForSynchronization='False'><ExecutionEntry Name='y' /></ExecutionList>";
+
         private const string TestCases =
             "<TestCase Name='Pay by card'><TestStep Name='Enter card' Result='Passed'>" +
             "<TestStepValue Name='Number' ActionMode='Input' Value='4111' /></TestStep>" +
