@@ -58,10 +58,13 @@ namespace Example
                 Thread.Sleep(100);
                 CIExecutionInfo info = manager.GetExecutionInfo(result?.Hash);
                 Console.WriteLine(info.GetType().Name);
-                result = info as CIExecutionResult ?? result;
-                foreach (ExecutionEntryInfo entry in (info as CIExecutionResult)?.ExecutionEntryInfos ?? new ExecutionEntryInfo[0])
+                if (info is CIExecutionResult current)
                 {
-                    Console.WriteLine($"  {entry.Name}: {(entry.Finished ? entry.Result.ToString() : "not finished")}");
+                    result = current;
+                    foreach (ExecutionEntryInfo entry in current.ExecutionEntryInfos)
+                    {
+                        Console.WriteLine($"  {entry.Name}: {(entry.Finished ? entry.Result.ToString() : "not finished")}");
+                    }
                 }
             }
             Console.WriteLine(manager.GetExecutionInfo(result.Hash).GetType().Name);

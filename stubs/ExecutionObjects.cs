@@ -84,7 +84,7 @@ namespace Tricentis.TCAPIObjects.Objects
     {
         public bool Disabled => GetBool("Disabled");
 
-        public bool AnyParentDisabled => Element.Ancestors("ExecutionEntryFolder").Any(e => "True".Equals((string)e.Attribute("Disabled"), StringComparison.OrdinalIgnoreCase));
+        public bool AnyParentDisabled => Element.Ancestors("ExecutionEntryFolder").Any(e => ((ExecutionListItem)Workspace.Wrap(e)).Disabled);
 
         /// <summary>The list that holds this item directly; null inside an entry folder.</summary>
         public ExecutionList ExecutionList => Workspace.Wrap(Element.Parent) as ExecutionList;

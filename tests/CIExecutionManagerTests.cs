@@ -23,13 +23,12 @@ namespace CIExecution.Tests
                 result.SelectNodes("//testcase/@name").Cast<XmlNode>().Select(n => n.Value));
             Assert.NotNull(result.SelectSingleNode("//testcase[@name='Pay by card']/failure"));
 
-            var builds = TestWorkspace.Saved.Descendants("TCFolder").Single(f => (string)f.Attribute("Name") == "Builds");
-            var mandate = builds.Element("TCFolder").Element("ExecutionList");
+            var mandate = TestWorkspace.SavedFolder("Builds").Element("TCFolder").Element("ExecutionList");
             Assert.Equal("True", (string)mandate.Attribute("IsMandate"));
             Assert.Equal(3, mandate.Element("ExecutionLog").Elements("ExecutionTestCaseLog").Count());
 
             new CIExecutionManager().ExecuteTest("junit");
-            Assert.Equal(2, TestWorkspace.Saved.Descendants("TCFolder").Single(f => (string)f.Attribute("Name") == "Builds").Elements("TCFolder").Count());
+            Assert.Equal(2, TestWorkspace.SavedFolder("Builds").Elements("TCFolder").Count());
         }
 
         [Theory]
@@ -47,7 +46,7 @@ namespace CIExecution.Tests
             Assert.StartsWith(expectedMessage, exception.Message);
             Assert.False(TCAPI.Instance?.IsWorkspaceOpen ?? false);
         }
-    
+
         [Fact]
         public void OtherResultTypesGiveTheDetailedResult()
         {
@@ -78,5 +77,5 @@ namespace CIExecution.Tests
 
             Assert.Equal(before, TestWorkspace.Saved.ToString());
         }
-}
+    }
 }

@@ -31,7 +31,7 @@ namespace CIExecution.Tests
 
             Assert.Equal("Release", ((XmlElement)result.SelectSingleNode("//testsuite")).GetAttribute("name"));
             Assert.Equal(3, TestCaseNames(result).Length);
-            var buildFolder = TestWorkspace.Saved.Descendants("TCFolder").Single(f => (string)f.Attribute("Name") == "Nightly builds").Element("TCFolder");
+            var buildFolder = TestWorkspace.SavedFolder("Nightly builds").Element("TCFolder");
             Assert.StartsWith("Release2", (string)buildFolder.Attribute("Name"));
             Assert.Equal("Release", (string)buildFolder.Element("ExecutionList").Attribute("Name"));
         }

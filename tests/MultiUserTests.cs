@@ -1,6 +1,5 @@
 using System.Linq;
 using System.Xml;
-using System.Xml.Linq;
 using TOSCAContinuousIntegration.TOSCACIExecution;
 using TOSCAContinuousIntegration.TOSCACIExecution.Exceptions;
 using Xunit;
@@ -17,6 +16,8 @@ namespace CIExecution.Tests
                 .Append(result.DocumentElement.GetAttribute("Status")).ToArray();
 
         private static int CheckedOutByLogin => TestWorkspace.Saved.Descendants().Count(e => (string)e.Attribute("CheckedOutBy") == "Admin");
+
+        private static int Excluded => TestWorkspace.Saved.Descendants().Count(e => e.Attribute("IncludeForSynchronization") != null);
 
         [Fact]
         public void MultiUserRunGivesTheSameResultAndChecksEverythingIn()
@@ -40,7 +41,7 @@ namespace CIExecution.Tests
             XmlDocument result = new CIExecutionManager().ExecuteTest("junit");
 
             Assert.Equal("Passed", result.DocumentElement.GetAttribute("Status"));
-            Assert.DoesNotContain(TestWorkspace.Saved.Descendants(), e => e.Attribute("IncludeForSynchronization") != null);
+            Assert.Equal(0, Excluded);
         }
 
         [Theory]
@@ -54,12 +55,12 @@ namespace CIExecution.Tests
         public void RunWithoutRightsFailsBeforeIncludingAndChecksInAgain(string content, string expectedMessage)
         {
             TestWorkspace.Write(content, singleUser: false);
-            int excluded = XDocument.Load(TestWorkspace.FilePath).Descendants().Count(e => e.Attribute("IncludeForSynchronization") != null);
+            int excluded = Excluded;
 
             Assert.Equal(expectedMessage, Assert.Throws<CIException>(() => new CIExecutionManager().ExecuteTest("junit")).Message);
 
             Assert.Equal(0, CheckedOutByLogin);
-            Assert.Equal(excluded, TestWorkspace.Saved.Descendants().Count(e => e.Attribute("IncludeForSynchronization") != null));
+            Assert.Equal(excluded, Excluded);
         }
     }
 }

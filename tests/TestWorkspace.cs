@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Xml.Linq;
 using TOSCAContinuousIntegration.TOSCACIExecution.Properties;
@@ -60,5 +61,7 @@ namespace CIExecution.Tests
         }
 
         public static XDocument Saved => XDocument.Load(FilePath);
+
+        public static XElement SavedFolder(string name) => Saved.Descendants("TCFolder").Single(f => (string)f.Attribute("Name") == name);
     }
 }
