@@ -45,7 +45,7 @@ namespace Example
 
         /// <summary>
         /// Starts one request, polls until all its entries are finished, checks that nothing changes
-        /// afterwards, and stops it.
+        /// afterwards, and stops it; a request that ends without a result fails.
         /// </summary>
         private static void RunInBackground(string configuration)
         {
@@ -58,6 +58,11 @@ namespace Example
                 Thread.Sleep(100);
                 CIExecutionInfo info = manager.GetExecutionInfo(result?.Hash);
                 Console.WriteLine(info.GetType().Name);
+                // The request was running since StartExecution, so no running execution now means it failed.
+                if (info is NoExecutionRunning)
+                {
+                    throw new InvalidOperationException("Execution " + id + " ended without a result.");
+                }
                 if (info is CIExecutionResult current)
                 {
                     result = current;

@@ -171,7 +171,8 @@ namespace TOSCAContinuousIntegration.TOSCACIExecution
           return new ExecutionStarting(executionId);
         }
 
-        CIExecutionResult result = new CIExecutionResult(executionEntryInfos, currentResult, executionId);
+        // Copies of the entry infos, so the answer's entries, XML and hash stay those of this moment.
+        CIExecutionResult result = new CIExecutionResult(executionEntryInfos.Select(info => new ExecutionEntryInfo(info.UniqueId, info.Name, info.Finished, info.Result)).ToArray(), currentResult, executionId);
 
         if (previousHash != null && previousHash.SequenceEqual(result.Hash))
         {

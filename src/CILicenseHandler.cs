@@ -74,8 +74,8 @@ namespace TOSCAContinuousIntegration.TOSCACIExecution
     }
 
     /// <summary>
-    /// No-op when nothing was requested. The cached licence is kept after release, so a later
-    /// RequestLicense will not request again.
+    /// No-op when nothing was requested. The cached licence is dropped after release, so a later
+    /// RequestLicense requests again.
     /// </summary>
     public void ReleaseLicense()
     {
@@ -85,6 +85,7 @@ namespace TOSCAContinuousIntegration.TOSCACIExecution
       try
       {
         licenseManager.Release(cachedLicense);
+        cachedLicense = null;
       }
       catch (ComplianceException e)
       {

@@ -231,7 +231,8 @@ namespace TOSCAContinuousIntegration.TOSCACIExecution
                 listWithEnabledEntries.AddRange(GetListWithEnabledEntries(item));
             }
 
-            return listWithEnabledEntries;
+            // An entry chosen more than once, by several filters or through its list, runs once.
+            return listWithEnabledEntries.Distinct().ToList();
         }
 
         protected virtual List<TCObject> GetExecutionObjectsForCurrentExecution(TCProject project)
@@ -259,8 +260,8 @@ namespace TOSCAContinuousIntegration.TOSCACIExecution
                 return executionLists;
             }
 
-            // The three results are concatenated without removing duplicates. A list found both by
-            // type and by ID appears twice.
+            // The three results are concatenated without removing duplicates; each enabled entry is
+            // taken once when FilterDisabledExecutionEntries collects them.
             List<TCObject> executeableobjects = new List<TCObject>();
 
             if (listWithMatchingType != null && listWithMatchingType.Count != 0)
@@ -421,8 +422,8 @@ namespace TOSCAContinuousIntegration.TOSCACIExecution
             List<string> executionTypes = testConfiguration.ExecutionTypes;
             List<TCObject> objectsFromListWithMatchingTypes = new List<TCObject>();
 
-            // A list is added once for each configured type it has, so it can appear more than
-            // once.
+            // A list is added once for each configured type it has; its entries are taken once
+            // when FilterDisabledExecutionEntries collects them.
             foreach (string executionType in executionTypes)
             {
                 objectsFromListWithMatchingTypes.AddRange(itemsToExecute.Where(item => item.HasExecutionType(executionType)));

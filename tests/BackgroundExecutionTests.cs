@@ -176,6 +176,20 @@ namespace CIExecution.Tests
         }
 
         [Fact]
+        public void AnswerKeepsTheEntriesAsTheyStoodWhenItWasTaken()
+        {
+            var entry = new ExecutionEntryInfo("id", "entry", false, ExecutionEntryResult.NoResult);
+            var executor = new CIBackgroundTestExecutor(Guid.NewGuid(), null, new[] { entry });
+            var answer = (CIExecutionResult)executor.GetExecutionInfo(null);
+            byte[] hash = answer.Hash;
+
+            entry.Finished = true;
+
+            Assert.False(answer.ExecutionEntryInfos.Single().Finished);
+            Assert.Equal(hash, answer.Hash);
+        }
+
+        [Fact]
         public void StoppedExecutorEndsCancelledWithLaterEntriesUnfinished()
         {
             TestWorkspace.Write(TestWorkspace.CheckoutList + TestWorkspace.BuildRoot);

@@ -41,6 +41,7 @@ namespace CIExecution.Tests
         [InlineData("<SurrogateIds><SurrogateId>entry-redeem</SurrogateId></SurrogateIds>", "Redeem voucher")]
         [InlineData("<IgnoreNonMatchingIds>true</IgnoreNonMatchingIds><SurrogateIds><SurrogateId>nope</SurrogateId><SurrogateId>list-search</SurrogateId></SurrogateIds>", "Find product")]
         [InlineData("<CustomProperties><CustomProperty Name='Env' Value='Prod' /></CustomProperties>", "Find product")]
+        [InlineData("<ExecutionTypes><ExecutionType>Smoke</ExecutionType><ExecutionType>Nightly</ExecutionType></ExecutionTypes><SurrogateIds><SurrogateId>entry-pay</SurrogateId></SurrogateIds>", "Pay by card,Redeem voucher,Find product")]
         public void ConfigurationSelectsListsAndEntries(string configuration, string expectedTestCases)
         {
             TestWorkspace.Write(TestWorkspace.CheckoutList + TestWorkspace.SearchList + TestWorkspace.BuildRoot);
@@ -70,6 +71,7 @@ namespace CIExecution.Tests
             Assert.Equal(new[] { "Shop.Checkout", "Shop.Search" }, suites.Select(s => s.GetAttribute("name")));
             Assert.Equal(new[] { "2", "1" }, suites.Select(s => s.GetAttribute("tests")));
             Assert.Equal(new[] { "1", "0" }, suites.Select(s => s.GetAttribute("failures")));
+            Assert.Equal("Failed", result.DocumentElement.GetAttribute("Status"));
         }
 
         [Theory]

@@ -120,9 +120,8 @@ namespace TOSCAContinuousIntegration.TOSCACIExecution.Extensions
                 var skipped = entries.Count - failedEntries - passedEntries.Count;
                 testSuiteNode.Skipped = skipped.ToString() ?? "";
 
-                // Each folder overwrites the root status in turn, so the last folder enumerated
-                // decides it.
-                testResult.Status = GetStatus(failedEntries, skipped);
+                // The root status is the worst of the folders' statuses, ranked as GetStatus ranks them.
+                testResult.Status = GetStatus(failedEntries + (testResult.Status == "Failed" ? 1 : 0), skipped + (testResult.Status == "Skipped" ? 1 : 0));
                 // Invariant culture keeps the decimal point a dot whatever the machine culture is.
                 testSuiteNode.Time = TimeSpan.FromMilliseconds(time).TotalSeconds.ToString(CultureInfo.InvariantCulture);
                 // The start time of the first collected entry stands for the folder; it is null
