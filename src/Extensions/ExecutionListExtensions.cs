@@ -123,7 +123,7 @@ namespace TOSCAContinuousIntegration.TOSCACIExecution.Extensions
                 // The root status is the worst of the folders' statuses, ranked as GetStatus ranks them.
                 testResult.Status = GetStatus(failedEntries + (testResult.Status == "Failed" ? 1 : 0), skipped + (testResult.Status == "Skipped" ? 1 : 0));
                 // Invariant culture keeps the decimal point a dot whatever the machine culture is.
-                testSuiteNode.Time = TimeSpan.FromMilliseconds(time).TotalSeconds.ToString(CultureInfo.InvariantCulture);
+                testSuiteNode.Time = Util.GetInvariantSeconds(time);
                 // The start time of the first collected entry stands for the folder; it is null
                 // when the folder is empty or that entry has no log.
                 testSuiteNode.TimeStamp = entries.FirstOrDefault()?.ActualLog?.StartTime;
