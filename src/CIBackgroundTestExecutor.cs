@@ -32,6 +32,11 @@ namespace TOSCAContinuousIntegration.TOSCACIExecution
 
     private XmlDocument testResultNode;
 
+    /// <summary>
+    /// The type requested in ExecuteTest, so the partial results have the final result's type.
+    /// </summary>
+    private string resultType;
+
     private readonly CancellationTokenSource tokenSource;
     private readonly CancellationToken token;
 
@@ -60,6 +65,7 @@ namespace TOSCAContinuousIntegration.TOSCACIExecution
     {
       AbstractCITestConfigurationRootNode testConfigurationRoot;
       AbstractCITestResultRootNode testResultRootNode;
+      this.resultType = resultType;
 
       try
       {
@@ -106,7 +112,7 @@ namespace TOSCAContinuousIntegration.TOSCACIExecution
       {
         executionEntry.Run();
         ++count;
-        AbstractCITestResultRootNode currentResultNode = CreateResult(execList,"junit");
+        AbstractCITestResultRootNode currentResultNode = CreateResult(execList, resultType);
         ExecutionEntryResult result = GetResult(executionEntry);
 
         lock (thisLock)

@@ -81,6 +81,11 @@ namespace TOSCAContinuousIntegration.TOSCACIExecution
                 {
                     continue;
                 }
+                // A library whose types reference an assembly that cannot be found is passed over too.
+                catch (ReflectionTypeLoadException)
+                {
+                    continue;
+                }
             }
             return (TBase)Activator.CreateInstance(defaultType);
         }

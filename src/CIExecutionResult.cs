@@ -104,8 +104,10 @@ namespace TOSCAContinuousIntegration.TOSCACIExecution
 
         // Reading Hash forces a full recompute and compression bytes feed into it, so equal XML
         // must compress identically for SameAsPreviousInfo to trigger.
-        var sha256 = new SHA256CryptoServiceProvider();
-        return sha256.ComputeHash(ToHashable());
+        using (var sha256 = new SHA256CryptoServiceProvider())
+        {
+          return sha256.ComputeHash(ToHashable());
+        }
       }
       set
       {

@@ -5,6 +5,8 @@ using System.Linq;
 using System.Threading;
 using System.Xml;
 using TOSCAContinuousIntegration.TOSCACIExecution;
+using TOSCAContinuousIntegration.TOSCACIExecution.TestResult;
+using Tricentis.TCAPIObjects.Objects;
 using Xunit;
 
 namespace CIExecution.Tests
@@ -201,6 +203,37 @@ namespace CIExecution.Tests
             var result = (CIExecutionResult)executor.GetExecutionInfo(null);
             Assert.Equal(new[] { true, false }, result.ExecutionEntryInfos.Select(e => e.Finished));
             Assert.True(executor.ExecutionCancelled);
+        }
+
+        /// <summary>
+        /// Takes a poller's answer each time a result is built: after the first entry it holds the partial result.
+        /// </summary>
+        private class PolledExecutor : CIBackgroundTestExecutor
+        {
+            public readonly List<string> Answers = new List<string>();
+
+            public PolledExecutor() : base(Guid.NewGuid())
+            {
+            }
+
+            protected override AbstractCITestResultRootNode CreateResult(TCObject testObject, string resultType)
+            {
+                Answers.Add((GetExecutionInfo(null) as CIExecutionResult)?.CurrentResult);
+                return base.CreateResult(testObject, resultType);
+            }
+        }
+
+        [Fact]
+        public void PartialResultHasTheRequestedType()
+        {
+            TestWorkspace.Write(TestWorkspace.CheckoutList + TestWorkspace.BuildRoot);
+            var executor = new PolledExecutor();
+
+            executor.ExecuteTest("detailed", null);
+
+            var partial = new XmlDocument();
+            partial.LoadXml(executor.Answers[1]);
+            Assert.Equal("TestResult", partial.DocumentElement.Name);
         }
     }
 }

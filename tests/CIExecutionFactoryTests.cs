@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Reflection.Emit;
 using TOSCAContinuousIntegration.TOSCACIExecution;
 using TOSCAContinuousIntegration.TOSCACIExecution.Exceptions;
 using Xunit;
@@ -38,6 +39,29 @@ namespace CIExecution.Tests
                 ForgetCachedInstances();
 
                 Assert.Throws<CIException>(() => new CIExecutionManager());
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+                ForgetCachedInstances();
+            }
+        }
+
+        [Fact]
+        public void LibraryWithAMissingReferenceIsPassedOver()
+        {
+            string folder = Path.Combine(AppContext.BaseDirectory, "missing-reference");
+            var absent = AssemblyBuilder.DefineDynamicAssembly(new AssemblyName("AbsentLibrary"), AssemblyBuilderAccess.Run);
+            Type absentBase = absent.DefineDynamicModule("AbsentLibrary").DefineType("AbsentBase", TypeAttributes.Public).CreateType();
+            var dependent = new PersistedAssemblyBuilder(new AssemblyName("DependentLibrary"), typeof(object).Assembly);
+            dependent.DefineDynamicModule("DependentLibrary").DefineType("Dependent", TypeAttributes.Public, absentBase).CreateType();
+            try
+            {
+                Directory.CreateDirectory(folder);
+                dependent.Save(Path.Combine(folder, "DependentLibrary.dll"));
+                ForgetCachedInstances();
+
+                Assert.Equal(typeof(CITestExecutor), CIExecutionFactory.GetTestExecutor().GetType());
             }
             finally
             {
