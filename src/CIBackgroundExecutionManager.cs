@@ -107,7 +107,7 @@ namespace TOSCAContinuousIntegration.TOSCACIExecution
           testConfig = CITestExecutionController.GetTestConfigurationDocument(config);
         }
 
-        executorForExecution.ExecuteTest("junit", testConfig);
+        executorForExecution.ExecuteTest(Utils.Constants.JUnitResultType, testConfig);
       }
       catch (Exception e)
       {

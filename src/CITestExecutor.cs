@@ -290,7 +290,7 @@ namespace TOSCAContinuousIntegration.TOSCACIExecution
             Logger.Debug(MethodInfo.GetCurrentMethod().DeclaringType, "Searching for specified ContinuousIntegration ExecutionLists...");
             // Only lists flagged ContinuousIntegration=true that the current user may view are
             // considered. Finding none is fatal, even if IDs or properties were configured.
-            List<TCObject> result = project.Search("=>SUBPARTS:ExecutionList[(ContinuousIntegration=i=\"true\") AND (IsViewingAllowed=i=\"true\")]");
+            List<TCObject> result = project.Search(Constants.TqlCiFlaggedExecutionLists);
             if (!result.Any())
             {
                 throw new CIException("Failed to identify any ContinuousIntegration ExecutionLists!");
@@ -546,18 +546,18 @@ namespace TOSCAContinuousIntegration.TOSCACIExecution
             {
                 Logger.Info(MethodInfo.GetCurrentMethod().DeclaringType, "Searching for BuildRootFolder...");
 
-                ciBuildFolderSearchResult = project.Search("=>SUBPARTS:TCFolder[(PossibleContent=?\"ExecutionList\") AND (ContinuousIntegrationBuildRootFolder=i=\"true\") AND (IsViewingAllowed=i=\"true\")]");
+                ciBuildFolderSearchResult = project.Search(Constants.TqlCiFlaggedBuildRootFolder);
             }
 
             if (!ciBuildFolderSearchResult.Any())
             {
-                throw new CIException("No ContinuousIntegrationBuildRootFolder found in project! Please flag at least one ExecutionListFolder with the custom property 'ContinuousIntegrationBuildRootFolder' and the value 'True', or define a BuildRootFolder within you 'TestConfig.xml'.");
+                throw new CIException(Constants.NoCIBuildRootFolderFound);
             }
 
             // Exactly one root folder is required, so Single below cannot throw.
             if (ciBuildFolderSearchResult.Count() > 1)
             {
-                throw new CIException("More than one matching BuildRootFolder found!" + String.Format(" Number of found BuildRootFolders: {0}", ciBuildFolderSearchResult.Count()));
+                throw new CIException(Constants.MoreThanOneFolderFound + String.Format(" Number of found BuildRootFolders: {0}", ciBuildFolderSearchResult.Count()));
             }
 
             TCFolder ciBuildRootFolder = (TCFolder)ciBuildFolderSearchResult.Single();
@@ -574,7 +574,7 @@ namespace TOSCAContinuousIntegration.TOSCACIExecution
 
             // A null or unknown result type falls back to the default result. "junit" is matched
             // without regard to case.
-            if (resultType != null && resultType.Equals("junit", StringComparison.CurrentCultureIgnoreCase))
+            if (resultType != null && resultType.Equals(Constants.JUnitResultType, StringComparison.CurrentCultureIgnoreCase))
             {
                 result = CreateJUnitTestResult(testObject);
             }
@@ -586,13 +586,13 @@ namespace TOSCAContinuousIntegration.TOSCACIExecution
                     throw new Exceptions.CIException("Object is not an TestResultRootNode. Executionstate node could note be created.");
                 }
 
-                defaultResult.Status = "Passed";
+                defaultResult.Status = Constants.ExecutionPassed;
 
                 // Test cases that were not executed also fail the run, not only those that failed.
                 if (defaultResult.TestMandate.ExecutionLog.NumberOfTestCasesFailed > 0 ||
                     defaultResult.TestMandate.ExecutionLog.NumberOfTestCasesNotExecuted > 0)
                 {
-                    defaultResult.Status = "Failed";
+                    defaultResult.Status = Constants.ExecutionFailed;
                 }
 
                 result = defaultResult;

@@ -39,7 +39,7 @@ namespace TOSCAContinuousIntegration.TOSCACIExecution
             foreach (var entry in ExecutionEntryGetter.GetEntriesForExecution(execList.Items).ToArray())
             {
                 entry.Run();
-                var resultDocument = Util.CreateXmlFromTypedTestResult(CreateResult(execList, "junit"));
+                var resultDocument = Util.CreateXmlFromTypedTestResult(CreateResult(execList, Constants.JUnitResultType));
 
                 // Overwritten per entry; after the loop it holds the result of the last entry
                 // only, and stays unset when no entry runs.

@@ -73,15 +73,15 @@ namespace TOSCAContinuousIntegration.TOSCACIExecution.Extensions
         {
             if (failed != 0)
             {
-                return "Failed";
+                return Constants.ExecutionFailed;
             }
 
             if (skipped != 0)
             {
-                return "Skipped";
+                return Constants.ExecutionSkipped;
             }
 
-            return "Passed";
+            return Constants.ExecutionPassed;
         }
 
         /// <summary>
@@ -121,7 +121,7 @@ namespace TOSCAContinuousIntegration.TOSCACIExecution.Extensions
                 testSuiteNode.Skipped = skipped.ToString() ?? "";
 
                 // The root status is the worst of the folders' statuses, ranked as GetStatus ranks them.
-                testResult.Status = GetStatus(failedEntries + (testResult.Status == "Failed" ? 1 : 0), skipped + (testResult.Status == "Skipped" ? 1 : 0));
+                testResult.Status = GetStatus(failedEntries + (testResult.Status == Constants.ExecutionFailed ? 1 : 0), skipped + (testResult.Status == Constants.ExecutionSkipped ? 1 : 0));
                 // Invariant culture keeps the decimal point a dot whatever the machine culture is.
                 testSuiteNode.Time = Util.GetInvariantSeconds(time);
                 // The start time of the first collected entry stands for the folder; it is null
