@@ -123,7 +123,6 @@ namespace TOSCAContinuousIntegration.TOSCACIExecution {
          }
       }
 
-      private static readonly Random Rand = new Random();
       /// <summary>
       /// Items that are neither an ExecutionList nor an ExecutionListItem are skipped; the result
       /// holds each list once, in first-seen order.
@@ -134,9 +133,8 @@ namespace TOSCAContinuousIntegration.TOSCACIExecution {
          foreach (TCObject item in executionItems) {
             if (item is ExecutionList) {
                executionLists.Add(item);
-            } else if (item is ExecutionListItem) {
-               ExecutionList executionListFound = GetExecutionList(item as ExecutionListItem);
-               executionLists.Add(executionListFound);
+            } else if (item is ExecutionListItem executionListItem) {
+               executionLists.Add(GetExecutionList(executionListItem));
             }
          }
          return executionLists.Distinct().ToList();

@@ -88,8 +88,7 @@ namespace TOSCAContinuousIntegration.TOSCACIExecution
       {
         all = all.Concat(array);
       }
-      var bytes = all.ToArray();
-      return bytes;
+      return all.ToArray();
     }
 
     [DataMember]

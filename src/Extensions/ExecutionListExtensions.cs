@@ -43,13 +43,13 @@ namespace TOSCAContinuousIntegration.TOSCACIExecution.Extensions
             
             if (executionLog != null)
             {
-                testSuiteNode.Tests = executionLog.NumberOfTestCases.ToString() ?? "";
-                testSuiteNode.Failures = executionLog.NumberOfTestCasesFailed.ToString() ?? "";
+                testSuiteNode.Tests = executionLog.NumberOfTestCases.ToString();
+                testSuiteNode.Failures = executionLog.NumberOfTestCasesFailed.ToString();
                 // Skipped is whatever is neither passed nor failed: 10 test cases, 2 failed, 7
                 // passed gives 1 skipped.
                 var skipped = executionLog.NumberOfTestCases - executionLog.NumberOfTestCasesFailed -
                               executionLog.NumberOfTestCasesPassed;
-                testSuiteNode.Skipped = skipped.ToString() ?? "";
+                testSuiteNode.Skipped = skipped.ToString();
               
 
                 // Overwrites the root status, so the last suite built decides it.
@@ -113,12 +113,12 @@ namespace TOSCAContinuousIntegration.TOSCACIExecution.Extensions
                 // Entries without a log add 0 ms. The sum is taken as milliseconds: 1500 and 2500
                 // give "4" seconds.
                 var time = entries.Sum(entry => entry?.ActualLog?.Duration ?? 0);
-                testSuiteNode.Tests = entries.Count.ToString() ?? ""; 
-                testSuiteNode.Failures = failedEntries.ToString() ?? "";
+                testSuiteNode.Tests = entries.Count.ToString(); 
+                testSuiteNode.Failures = failedEntries.ToString();
                 // Any result other than passed, passed with warning or failed counts as skipped: 5
                 // entries, 1 failed, 3 passed gives 1.
                 var skipped = entries.Count - failedEntries - passedEntries.Count;
-                testSuiteNode.Skipped = skipped.ToString() ?? "";
+                testSuiteNode.Skipped = skipped.ToString();
 
                 // The root status is the worst of the folders' statuses, ranked as GetStatus ranks them.
                 testResult.Status = GetStatus(failedEntries + (testResult.Status == Constants.ExecutionFailed ? 1 : 0), skipped + (testResult.Status == Constants.ExecutionSkipped ? 1 : 0));

@@ -63,7 +63,7 @@ namespace TOSCAContinuousIntegration.TOSCACIExecution.Extensions
         /// </summary>
         private static TestStepValueLogNode CreateTestStepValueLogNode(ExecutionXTestStepValueLog executionXTestStepValueLog)
         {
-            var testStepValueLogNode = new TestStepValueLogNode
+            return new TestStepValueLogNode
             {
                 Id = executionXTestStepValueLog.UniqueId,
                 Name = executionXTestStepValueLog.Name,
@@ -76,9 +76,6 @@ namespace TOSCAContinuousIntegration.TOSCACIExecution.Extensions
                 ActionMode = executionXTestStepValueLog.XTestStepValue?.ActionMode.ToString(),
                 UsedValue = executionXTestStepValueLog.UsedValue,
             };
-            
-
-            return testStepValueLogNode;
         }
         
         /// <summary>
