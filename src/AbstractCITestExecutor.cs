@@ -193,7 +193,7 @@ namespace TOSCAContinuousIntegration.TOSCACIExecution {
       /// objects are neither checked nor logged. An empty sequence counts as having rights.
       /// </summary>
       protected bool HasChangeRights(IEnumerable<TCObject> tcObjects) {
-         return tcObjects.Select(tmpTcObject => HasChangeRights(tmpTcObject)).All(tmpChangeRights => tmpChangeRights);
+         return tcObjects.Select(tcObject => HasChangeRights(tcObject)).All(changeRights => changeRights);
       }
 
       protected void UpdateWorkspace(TCWorkspace workspace) {

@@ -61,8 +61,8 @@ namespace TOSCAContinuousIntegration.TOSCACIExecution
                     {
                         // The base and default types themselves never count as customizations; any
                         // other assignable type, abstract or not, is a candidate.
-                        var customizationLoader = assembly.GetTypes().Where(p => baseType.IsAssignableFrom(p) && p != baseType && p != defaultType).ToList();
-                        foreach (var type in customizationLoader)
+                        var customizationTypes = assembly.GetTypes().Where(p => baseType.IsAssignableFrom(p) && p != baseType && p != defaultType).ToList();
+                        foreach (var type in customizationTypes)
                         {
                             var attributes = type.GetCustomAttributes<IgnoreOnCustomizationLoadingAttribute>();
                             if (!attributes.Any())
@@ -102,8 +102,8 @@ namespace TOSCAContinuousIntegration.TOSCACIExecution
         private static Assembly HandleTcapiAssemblyReferences(object sender, ResolveEventArgs args)
         {
             AssemblyName assemblyName = new AssemblyName(args.Name);
-            DirectoryInfo dirTcommanderHome = new DirectoryInfo(CommanderHome);
-            return dirTcommanderHome.GetFiles(assemblyName.Name + ".dll").Select(LoadAssemblyFromFile).FirstOrDefault();
+            DirectoryInfo commanderHomeDirectory = new DirectoryInfo(CommanderHome);
+            return commanderHomeDirectory.GetFiles(assemblyName.Name + ".dll").Select(LoadAssemblyFromFile).FirstOrDefault();
         }
 
         private static Assembly LoadAssemblyFromFile(FileInfo file)

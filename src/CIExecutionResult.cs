@@ -51,8 +51,8 @@ namespace TOSCAContinuousIntegration.TOSCACIExecution
           return null;
         }
 
-        var byteOfArray = CompressionUtils.Decompress(CurrentResultZipped);
-        return Encoding.UTF8.GetString(byteOfArray);
+        var currentResultBytes = CompressionUtils.Decompress(CurrentResultZipped);
+        return Encoding.UTF8.GetString(currentResultBytes);
       }
     }
 

@@ -186,22 +186,22 @@ namespace TOSCAContinuousIntegration.TOSCACIExecution
         /// Returns an entry unchanged if it is valid. For a list, returns all of its valid entries.
         /// Any other object type, or a disabled entry, gives an empty list.
         /// </summary>
-        protected virtual List<TCObject> GetListWithEnabledEntries(TCObject executeableobjects)
+        protected virtual List<TCObject> GetListWithEnabledEntries(TCObject executeableObject)
         {
             List<TCObject> listWithEnabledEntries = new List<TCObject>();
 
             // Checks if the given object is an ExecutionEntry and adds it to the ExecuteableList if it is not disabled
             // and its parentFolder is not disabled.
-            if (executeableobjects is ExecutionEntry execListEntry && IsValidExecutionListItem(execListEntry))
+            if (executeableObject is ExecutionEntry execListEntry && IsValidExecutionListItem(execListEntry))
             {
-                listWithEnabledEntries.Add(executeableobjects);
+                listWithEnabledEntries.Add(executeableObject);
             }
             else
             {
                 // The given object is an ExecutionList.
                 // Collects all ExecutionListEntries which are not disabled and adds them
                 // to a new list if their parent folder is not disabled.
-                if (executeableobjects is ExecutionList execList)
+                if (executeableObject is ExecutionList execList)
                 {
                     foreach (ExecutionEntry entry in execList.AllExecutionEntries)
                     {

@@ -18,8 +18,8 @@ namespace TOSCAContinuousIntegration.TOSCACIExecution.Extensions
         /// </summary>
         private static void CreateExecutionTestStepLogs(ExecutionTestCaseLog testCaseLog, TestCaseLogNode testCaseLogNode)
         {
-            var testStepLogNodes = testCaseLog.TestStepLogs.OfType<ExecutionXTestStepLog>();
-            foreach (var executionXTestStepLog in testStepLogNodes)
+            var testStepLogs = testCaseLog.TestStepLogs.OfType<ExecutionXTestStepLog>();
+            foreach (var executionXTestStepLog in testStepLogs)
             {
                 var testStepLogNode = new TestStepLogNode();
                 testStepLogNode.Id = executionXTestStepLog.UniqueId; 
